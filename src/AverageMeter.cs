@@ -89,7 +89,7 @@ namespace AverageMeterTester
           "Color",
           typeof(SolidColorBrush),
           typeof(AverageMeter),
-          new PropertyMetadata(Brushes.LimeGreen));
+          new PropertyMetadata(Brushes.LimeGreen, (d, e) => ((AverageMeter)d).Draw()));
 
     #endregion
 
@@ -139,11 +139,7 @@ namespace AverageMeterTester
     public SolidColorBrush Color
     {
       get { return (SolidColorBrush)GetValue(ColorProperty); }
-      set
-      {
-        SetValue(ColorProperty, value);
-        Draw();
-      }
+      set { SetValue(ColorProperty, value); }
     }
 
     public int CurrentQueueLength
@@ -175,10 +171,9 @@ namespace AverageMeterTester
 
     public void Clear()
     {
-      // Draw runs before the queue is emptied, so the previous history stays on screen until the
-      // next redraw.
-      Draw();
+      // The queue is emptied before Draw, so the cleared history leaves the screen at once.
       _queue = new List<double>();
+      Draw();
       OnValueChanged();
     }
 
