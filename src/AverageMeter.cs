@@ -42,7 +42,7 @@ namespace AverageMeterTester
     #region Private Data
 
     private bool _initialized;
-    private List<double> _queue;
+    private List<double> _queue = new List<double>();
     private double _valueMinimum;
     private double _valueMaximum;
 
