@@ -364,9 +364,9 @@ namespace AverageMeterTester
         Canvas.SetTop(_minimumLabel, 0);
       }
 
-      // Alpha is 256 / HistoryQueueSize, at least 1, so overlapping strips darken where readings
-      // cluster; a size of 10 gives alpha 25.
-      var color = new SolidColorBrush(System.Windows.Media.Color.FromArgb(Math.Max(Convert.ToByte(256 / HistoryQueueSize), (byte)1), Color.Color.R, Color.Color.G, Color.Color.B));
+      // Alpha is 256 / HistoryQueueSize, from 1 to 255 and with a size under 1 taken as 1, so
+      // overlapping strips darken where readings cluster; a size of 10 gives alpha 25.
+      var color = new SolidColorBrush(System.Windows.Media.Color.FromArgb(Math.Max(Convert.ToByte(Math.Min(256 / Math.Max(HistoryQueueSize, 1), 255)), (byte)1), Color.Color.R, Color.Color.G, Color.Color.B));
 
       // Strips chain from the centre line through each older reading in turn; the newest is left
       // for the last strip.
