@@ -144,7 +144,7 @@ namespace AverageMeterTester
 
     public int CurrentQueueLength
     {
-      get { return _queue == null ? 0 : _queue.Count; }
+      get { return _queue.Count; }
     }
 
     #endregion
@@ -241,9 +241,6 @@ namespace AverageMeterTester
         };
 
         _valueBar = new Rectangle { Fill = Brushes.Black, Stroke = Brushes.Black, Width = 1 };
-
-        if (_queue == null)
-          _queue = new List<double>();
 
         _initialized = true;
 
