@@ -78,7 +78,7 @@ namespace AverageMeterTester
       }
     }
 
-    private void AverageMeter1_ValueChanged(object sender, EventArgs e)
+    private void AverageMeter3_ValueChanged(object sender, EventArgs e)
     {
       switch (AverageMeter3.CurrentQueueLength)
       {
