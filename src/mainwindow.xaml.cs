@@ -48,8 +48,8 @@ namespace AverageMeterTester
           // their UI thread.
           this.Dispatcher.Invoke(new Action(() =>
           {
-            AverageMeter1.Value = Convert.ToDouble(getCurrentCpuUsage());
-            AverageMeter2.Value = Convert.ToDouble(getAvailableRAM());
+            AverageMeter1.Value = getCurrentCpuUsage();
+            AverageMeter2.Value = getAvailableRAM();
           }));
         };
       }
